@@ -6,11 +6,11 @@ namespace ClientRevitLaunch
 {
     static class FileAttrib
     {
-        public static bool ModifyFree(string strFilePath)
+        public static bool ModifyFree(string strFilePath, FileSystemRights rights = FileSystemRights.FullControl)
         {
             FileInfo fileInfo = new FileInfo(strFilePath);
             FileSecurity fileSecurity = fileInfo.GetAccessControl();
-            fileSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", FileSystemRights.FullControl, AccessControlType.Allow));
+            fileSecurity.AddAccessRule(new FileSystemAccessRule("Everyone", rights, AccessControlType.Allow));
             try
             {
                 fileInfo.SetAccessControl(fileSecurity);

@@ -37,11 +37,8 @@ namespace ClientRevitLaunch
                     if (Regex.IsMatch(ss[0], @"^[+-]?\d*$") && Regex.IsMatch(ss[1], @"^[+-]?\d*$")
                         && Regex.IsMatch(ss[2], @"^[+-]?\d*$") && Regex.IsMatch(ss[3], @"^[+-]?\d*$"))
                     {
-                        m1 = Convert.ToUInt32(ss[0]);
-                        m2 = Convert.ToUInt32(ss[1]);
-                        m3 = Convert.ToUInt32(ss[2]);
-                        m4 = Convert.ToUInt32(ss[3]);
-                        return IsValid();
+                        return uint.TryParse(ss[0], out m1) && uint.TryParse(ss[1], out m2)
+                            && uint.TryParse(ss[2], out m3) && uint.TryParse(ss[3], out m4) && IsValid();
                     }
                 }
             }
@@ -73,8 +70,7 @@ namespace ClientRevitLaunch
         {
             if (v != null && Regex.IsMatch(v, @"^[+-]?\d*$")) // 数字
             {
-                m = Convert.ToUInt32(v);
-                return IsValid();
+                return uint.TryParse(v, out m) && IsValid();
             }
             return false;
         }
@@ -104,8 +100,7 @@ namespace ClientRevitLaunch
         {
             if (v != null && v.Length == 9 && v.Substring(0, 5) == "Revit" && Regex.IsMatch(v.Substring(5, 4), @"^[+-]?\d*$")) // RevitXXXX
             {
-                m = Convert.ToUInt32(v.Substring(5, 4));
-                return IsValid();
+                return uint.TryParse(v.Substring(5, 4), out m) && IsValid();
             }
             return false;
         }
@@ -220,7 +215,14 @@ namespace ClientRevitLaunch
         {
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.LoadXml(v);
+            try
+            {
+                doc.LoadXml(v);
+            }
+            catch (XmlException)
+            {
+                return false;
+            }
             XmlNode norratro_ssds_for_revit = doc.SelectSingleNode(ConfigUtil.KeyMain);
             if (norratro_ssds_for_revit != null && norratro_ssds_for_revit.HasChildNodes)
             {
@@ -241,9 +243,10 @@ namespace ClientRevitLaunch
         {
             if (System.IO.File.Exists(ConfigUtil.XmlPath))
             {
-                System.IO.StreamReader sr = new System.IO.StreamReader(ConfigUtil.XmlPath, System.Text.Encoding.Unicode);
-                FromXmlString(sr.ReadToEnd());
-                sr.Close();
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(ConfigUtil.XmlPath, System.Text.Encoding.Unicode))
+                {
+                    FromXmlString(sr.ReadToEnd());
+                }
             }
         }
 
@@ -338,20 +341,26 @@ namespace ClientRevitLaunch
                 string addin = RevitAddinPath + @"\NORRATRO_SSDS_ST.addin_abort";
                 if (System.IO.File.Exists(addin))
                 {
-                    FileAttrib.ModifyFree(addin);
+                    if (!FileAttrib.ModifyFree(addin))
+                    {
+                        return;
+                    }
                     System.IO.File.Delete(addin);
                 }
 
                 addin = RevitAddinPath + @"\NORRATRO_SSDS_ST.addin";
                 if (System.IO.File.Exists(addin))
                 {
-                    FileAttrib.ModifyFree(addin);
+                    if (!FileAttrib.ModifyFree(addin))
+                    {
+                        return;
+                    }
                     System.IO.File.Delete(addin);
                 }
 
                 // 生成 addin 文件
 
-                System.IO.StreamWriter sw = new System.IO.StreamWriter(addin, false, System.Text.Encoding.Unicode);
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(addin, false, System.Text.Encoding.UTF8);
                 sw.Write(@"<?xml version=""1.0"" encoding=""utf-8""?>
 <RevitAddIns>
     <AddIn Type=""Application"">
@@ -364,7 +373,7 @@ namespace ClientRevitLaunch
     </AddIn>
 </RevitAddIns>");
                 sw.Close();
-                FileAttrib.ModifyFree(addin);
+                FileAttrib.ModifyFree(addin, System.Security.AccessControl.FileSystemRights.Read);
 
                 // 调用 Revit.exe
 
